@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Windows;
 using RSG.Base.OS;
 using RSG.Base.Configuration;
 using RSG.Base.Logging;
@@ -61,7 +60,7 @@ namespace SceneXmlEnumMaker
             {
                 // Clearing the listeners removes the default one, so a failed debug assertion does
                 // not raise a dialog that would block an unattended run.
-                System.Diagnostics.Debug.Listeners.Clear();
+                System.Diagnostics.Trace.Listeners.Clear();
             }
             
             try
@@ -69,7 +68,7 @@ namespace SceneXmlEnumMaker
                
                 IContentTree tree = Factory.CreateTree(options.Branch);
                 ContentTreeHelper helper = new ContentTreeHelper(tree);
-                string targetImap = options[Program.OPTION_BUILD];
+                string targetImap = (string)options[Program.OPTION_BUILD];
 
                  // This is a static field read by ProcessObjectDef, so it must be set before the
                  // first scene is walked.
