@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Text.RegularExpressions;
 
 namespace MapExport.Tests
 {
@@ -59,11 +60,12 @@ namespace MapExport.Tests
         }
 
         /// <summary>
-        /// Writes a scene file holding the objects given.
+        /// Writes a scene file holding the objects given; #n stands for the n-th guid.
         /// </summary>
         public String Scene(String relativePath, String objects, String materials = "")
         {
-            return (this.Write(relativePath, "<scene><materials>" + materials + "</materials><objects>" + objects + "</objects></scene>"));
+            String text = "<scene><materials>" + materials + "</materials><objects>" + objects + "</objects></scene>";
+            return (this.Write(relativePath, Regex.Replace(text, "#([0-9]+)", m => "00000000-0000-0000-0000-" + m.Groups[1].Value.PadLeft(12, '0'))));
         }
 
         /// <summary>

@@ -5,7 +5,6 @@ using System.Xml;
 using System.Xml.Linq;
 
 using RSG.Base.Configuration;
-using RSG.Base.Logging.Universal;
 using RSG.SceneXml;
 
 namespace MapExportValidation.Validator

@@ -6,8 +6,6 @@ using RSG.SceneXml.MapExport;
 using RSG.Base.Configuration;
 using MapExportValidation.Validation;
 using RSG.Pipeline.Content;
-using RSG.Base.Windows.Dialogs;
-using RSG.Base.Windows.Helpers;
 using System.IO;
 using RSG.Base.Logging;
 

@@ -6,7 +6,6 @@ using MapExportValidation.Validation;
 using RSG.Pipeline.Content;
 using RSG.Base.Math;
 using RSG.Base.Logging;
-using RSG.Base.Extensions;
 
 namespace MapExportValidation.Validator
 {

@@ -4,7 +4,6 @@ using System.Linq;
 using System.IO;
 using System.Text;
 using RSG.Base.Configuration;
-using RSG.Base.Extensions;
 using RSG.Pipeline.Content;
 using RSG.Pipeline.Core;
 using RSG.SceneXml;

@@ -1,6 +1,5 @@
 using System;
 using RSG.Base.Configuration;
-using RSG.Base.Extensions;
 using RSG.SceneXml;
 using RSG.SceneXml.Statistics;
 using RSG.Pipeline.Core;
