@@ -96,8 +96,9 @@ namespace RSG.SceneXml
         public Dictionary<LinkChannel, SceneLink> SceneLinks { get; private set; }
 
         /// <summary>
-        /// The object that a reference stands for: internal refs in their own scene, other refs
-        /// in the scene of the map node named like RefFile; null when it can't be found.
+        /// The object that an instance stands for: internal refs and refs without a file in their
+        /// own scene, other refs in the scene of the map node named like RefFile; null when it
+        /// can't be found.
         /// </summary>
         public TargetObjectDef RefObject
         {
@@ -105,7 +106,7 @@ namespace RSG.SceneXml
             {
                 if (String.IsNullOrEmpty(this.RefName))
                     return (null);
-                if (this.IsInternalRef() || this.IsRefInternalObject())
+                if (this.IsInternalRef() || this.IsRefInternalObject() || String.IsNullOrEmpty(this.RefFile))
                     return (this.MyScene.FindObject(this.RefName));
                 Scene refScene = this.MyScene.LoadReferencedScene(this.RefFile);
                 return (null == refScene ? null : refScene.FindObject(this.RefName));
@@ -187,12 +188,11 @@ namespace RSG.SceneXml
         }
 
         /// <summary>
-        /// The archetype name: the referenced name for references, else the object name.
+        /// The archetype name: the referenced name for instances, else the object name.
         /// </summary>
         public String GetObjectName()
         {
-            return ((this.IsRefObject() || this.IsXRef() || this.IsInternalRef() || this.IsRefInternalObject()) &&
-                !String.IsNullOrEmpty(this.RefName) ? this.RefName : this.Name);
+            return (String.IsNullOrEmpty(this.RefName) ? this.Name : this.RefName);
         }
 
         public InstanceType GetInstanceType()

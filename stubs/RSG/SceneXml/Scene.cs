@@ -187,13 +187,13 @@ namespace RSG.SceneXml
         }
 
         /// <summary>
-        /// Writes (folder)/TextureStats/(scene).xml with each object's TXD and
-        /// (folder)/GeomStats/(scene).xml with each object's polygon count.
+        /// Writes (folder)/TextureStats/(scene).xml with each object definition's TXD and
+        /// (folder)/GeomStats/(scene).xml with its polygon count.
         /// </summary>
         public void GenerateStats(String folder)
         {
             String name = Path.GetFileNameWithoutExtension(this.Filename) + ".xml";
-            TargetObjectDef[] objects = this.Walk().Where(o => o.IsObject() && !o.DontExport()).ToArray();
+            TargetObjectDef[] objects = MapExport.MapObjects.Definitions(new Scene[] { this }).ToArray();
             Directory.CreateDirectory(Path.Combine(folder, "TextureStats"));
             Directory.CreateDirectory(Path.Combine(folder, "GeomStats"));
             new XElement("TextureStats", objects.Select(o => new XElement("object", new XAttribute("name", o.Name),
@@ -243,10 +243,6 @@ namespace RSG.SceneXml
     /// </summary>
     public class SceneCollection
     {
-        #region Properties
-        public IBranch Branch { get; private set; }
-        #endregion // Properties
-
         #region Member Data
         private readonly IContentTree m_Tree;
         private readonly ContentTreeHelper m_Helper;
@@ -259,7 +255,6 @@ namespace RSG.SceneXml
         /// </summary>
         public SceneCollection(IBranch branch, IContentTree tree, SceneCollectionLoadOption options)
         {
-            this.Branch = branch;
             this.m_Tree = tree;
             this.m_Helper = new ContentTreeHelper(tree);
             foreach (IContentNode node in this.m_Helper.GetMapNodes())
