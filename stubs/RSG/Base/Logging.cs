@@ -199,14 +199,16 @@ namespace RSG.Base.Logging
     }
 
     /// <summary>
-    /// Logs entries about an XML element, with its line as the context.
+    /// Logs entries about an XML element, with the element's name (and line, when the document
+    /// was loaded with line information) as the context.
     /// </summary>
     public static class LogXmlInfo
     {
         public static void Warning(UniversalLog log, XElement element, String message, params Object[] args)
         {
             IXmlLineInfo info = element;
-            log.WarningCtx(String.Format("{0}({1})", element.BaseUri, info.LineNumber), message, args);
+            String context = info.HasLineInfo() ? String.Format("{0} ({1})", element.Name, info.LineNumber) : element.Name.ToString();
+            log.WarningCtx(context, message, args);
         }
     }
 } // RSG.Base.Logging

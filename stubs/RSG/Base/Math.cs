@@ -40,11 +40,6 @@ namespace RSG.Base.Math
             return (new Vector3f(a.X - b.X, a.Y - b.Y, a.Z - b.Z));
         }
 
-        public static Vector3f operator *(Vector3f a, float s)
-        {
-            return (new Vector3f(a.X * s, a.Y * s, a.Z * s));
-        }
-
         public static Vector3f operator /(Vector3f a, float s)
         {
             return (new Vector3f(a.X / s, a.Y / s, a.Z / s));
@@ -197,19 +192,17 @@ namespace RSG.Base.Math
     }
 
     /// <summary>
-    /// The sphere around a box: its centre and half its diagonal.
+    /// The sphere around a box: its radius is half the box's diagonal.
     /// </summary>
     public class BoundingSpheref
     {
         #region Properties
-        public Vector3f Centre { get; private set; }
         public float Radius { get; private set; }
         #endregion // Properties
 
         #region Constructor(s)
         public BoundingSpheref(BoundingBox3f box)
         {
-            this.Centre = box.IsEmpty ? new Vector3f() : box.Centre();
             this.Radius = box.IsEmpty ? 0.0f : (float)((box.Max - box.Min).Magnitude() / 2.0);
         }
         #endregion // Constructor(s)

@@ -27,7 +27,6 @@ namespace RSG.Base.OS
         #region Properties
         public String Name { get; private set; }
         public ArgType Type { get; private set; }
-        public String Description { get; private set; }
         #endregion // Properties
 
         #region Constructor(s)
@@ -35,7 +34,6 @@ namespace RSG.Base.OS
         {
             this.Name = name;
             this.Type = type;
-            this.Description = description;
         }
         #endregion // Constructor(s)
     }
