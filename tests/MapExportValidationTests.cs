@@ -27,7 +27,8 @@ namespace MapExport.Tests
                 Assert.Contains("Scene: " + errSec, output);
                 Assert.Contains("Error: tower: tower: This object is tagged as New Dlc in a non DLC project.", output);
 
-                Assert.Equal(0, root.Run("MapExportValidation", out output, "--nopopups", warnSec));
+                // A validator that fails with warnings alone still fails the run.
+                Assert.Equal(1, root.Run("MapExportValidation", out output, "--nopopups", warnSec));
                 Assert.Contains("Warning: wall: wall: [art] Entity wall [ORPHANHD] streaming bound does not enclose its extents", output);
                 Assert.DoesNotContain("Error:", output);
 

@@ -60,15 +60,20 @@ namespace MapExport.Tests
 <object name='c2' class='object' guid='#3' lodparent='#1' worldbbox='-1 -1 -1 1 1 1'><attribute name='LOD distance' value='400'/></object>
 <object name='holder' class='object' worldbbox='-1 -1 -1 1 1 1'>
   <object name='nested' class='object' guid='#4' lodchildren='#5' worldbbox='-1 -1 -1 1 1 1'/></object>
-<object name='nested_child' class='object' guid='#5' lodparent='#4' worldbbox='-1 -1 -1 1 1 1'/>";
+<object name='nested_child' class='object' guid='#5' lodparent='#4' worldbbox='-1 -1 -1 1 1 1'/>
+<object name='gap' class='object' guid='#6' lodchildren='#7 #9' localbbox='0 0 0 0 0 0'/>
+<object name='mid' class='object' guid='#7' lodparent='#6' lodchildren='#8' localbbox='0 0 0 0 0 0'/>
+<object name='leaf' class='object' guid='#8' lodparent='#7'/>";
             List<String> hierarchy = Validation.Findings(new LODHierarchy(), "Map", objects);
             Has(hierarchy, "Error slod: The object 'slod' is part of a LOD hierarchy but also has a priority greater than 0 (it's set to 2).");
             Has(hierarchy, "Error slod: Object slod has LOD children with a mixture of 'Low Priorty' flag settings.");
             Has(hierarchy, "Error nested: Object nested is part of a LOD hierarchy but isn't at the root");
             HasNone(hierarchy, "Error nested_child");
             HasNone(hierarchy, "Error c1");
+            Has(hierarchy, "Error gap: Object is supposed to have LOD child which is not defined in SceneXML.");
 
-            Assert.Equal(new[] { "Warning slod: Object slod's LOD children do not all have the same LOD distance set.  This will be clamped in during export." },
+            Assert.Equal(new[] { "Error gap: Object is supposed to have LOD child which is not defined in SceneXML. Check whether the objects share the container.",
+                "Warning slod: Object slod's LOD children do not all have the same LOD distance set.  This will be clamped in during export." },
                 Validation.Findings(new LODFadeDistance(), "Map", objects));
 
             List<String> lods = Validation.Findings(new ObjectLods(), "Map", objects);
@@ -137,7 +142,9 @@ namespace MapExport.Tests
 <object name='inst2' class='milotri'><attribute name='IPL Group' value='two'/></object>
 <object name='inst3' class='milotri'><attribute name='IPL Group' value='mixed'/></object>
 <object name='hdp' class='object' guid='#5' lodchildren='#4'><attribute name='IPL Group' value='mixed'/></object>
-<object name='hd' class='object' guid='#4' lodparent='#5'><attribute name='IPL Group' value='mixed'/></object>";
+<object name='hd' class='object' guid='#4' lodparent='#5'><attribute name='IPL Group' value='mixed'/></object>
+<object name='old_p' class='object' guid='#6' lodchildren='#7'/>
+<object name='old_c' class='object' guid='#7' lodparent='#6'><attribute name='IPL Group' value=''/></object>";
             Assert.Equal(new[] { "Error c_day: Object c_day is part of an IPL Group (day) but its LOD parent is part of a different one (night)." },
                 Validation.Findings(new IPLGroup(), "Map", objects));
             List<String> streams = Validation.Findings(new ManualStreamIMAPValidator(), "Map", objects);
@@ -235,6 +242,8 @@ namespace MapExport.Tests
                 root.Content("dlc1/assets", "section:Map");
                 root.Scene("export/section.xml", boxes);
                 root.Scene("dlc1/export/section.xml", boxes);
+                Assert.Equal(new[] { "Warning fog: Unable to load time cycle modifier data.  Time cycle objects may be invalid." },
+                    Validation.Findings(new TimeCycleModifier(), root, "section"));
                 root.Write("common/data/timecycle/timecycle_mods_1.xml", "<mods><modifier name='hills_fog'/></mods>");
                 Assert.Equal(new[] { "Error haze: Time Cycle 'haze' refers to an invalid modifier 'haze'." },
                     Validation.Findings(new TimeCycleModifier(), root, "section"));
@@ -263,10 +272,17 @@ namespace MapExport.Tests
 <object name='lamp' class='object'>
   <object name='fx3' class='2dfx_particle_effect'><attribute name='Effect' value='smoke'/></object>
   <object name='fx4' class='2dfx_particle_effect'><attribute name='Effect' value='glow'/></object>
+</object>
+<object name='tower' class='object'>
+  <object name='fx5' class='2dfx_particle_effect'><attribute name='Effect' value='glow'/></object>
+  <object name='fx6' class='2dfx_particle_effect'><attribute name='Effect' value='smoke'/></object>
+  <object name='fx7' class='2dfx_particle_effect'><attribute name='Effect' value='drizzle'/></object>
 </object>");
+                Assert.Equal(new[] { "Warning face_ok: Unable to load expression dictionary data.  Expression objects may be invalid." },
+                    Validation.Findings(new ExpressionExtensionValidator(), root, "section"));
                 root.Write("etc/config/characters/expression_dictionaries.xml", "<dicts><dict name='Faces'><expr name='SMILE'/></dict></dicts>");
-                root.Write("common/data/effects/ptfxeffects.xml", "<assets><asset name='core'><effect name='smoke'/></asset><asset name='night'><effect name='glow'/></asset><asset name='fire'><effect name='sparks'/></asset></assets>");
-                root.Write("common/data/effects/ptfxassetinfo.meta", "<CPtFxAssetInfoMgr><ptfxAssetDependencyInfos><Item><parentName>core</parentName><childName>night</childName></Item></ptfxAssetDependencyInfos></CPtFxAssetInfoMgr>");
+                root.Write("common/data/effects/ptfxeffects.xml", "<assets><asset name='core'><effect name='smoke'/></asset><asset name='night'><effect name='glow'/></asset><asset name='fire'><effect name='sparks'/></asset><asset name='rain'><effect name='drizzle'/></asset></assets>");
+                root.Write("common/data/effects/ptfxassetinfo.meta", "<CPtFxAssetInfoMgr><ptfxAssetDependencyInfos><Item><parentName>core</parentName><childName>night</childName></Item><Item><parentName>core</parentName><childName>rain</childName></Item></ptfxAssetDependencyInfos></CPtFxAssetInfoMgr>");
 
                 List<String> effects = Validation.Findings(new Effect2D(), root, "section");
                 Has(effects, "Error ladder_bad: The RSLadder has a material type 0 which is outside of the range 1 to 3!");

@@ -125,12 +125,14 @@ namespace MapExportIDEIPL
                 false == hasIDE && false == hasIDEObject && false == hasMETA &&
                 false == hasIPL6 && false == hasGenerateStats)
             {
+                RSG.Base.Logging.LogFactory.ApplicationShutdown();
                 return (EXIT_ERROR);
             }
 
             // If we dont have any trailing options then just return
             if (!options.TrailingArguments.Any<string>())
             {
+                RSG.Base.Logging.LogFactory.ApplicationShutdown();
                 return (EXIT_ERROR);
             }
 
@@ -245,8 +247,8 @@ namespace MapExportIDEIPL
 
                     // Every .imap file at the top level of the stream folder is deleted before the
                     // preview files are generated, so this step should only point at a folder that
-                    // holds preview output.
-                    if (hasPreview)
+                    // holds preview output. Without a stream folder no preview is written.
+                    if (hasPreview && !String.IsNullOrEmpty(iplStreamFolder))
                     {
                         // Remove any existing preview IMAP's from the folder first.
                         foreach (string filename in Directory.EnumerateFiles(iplStreamFolder, "*.imap", SearchOption.TopDirectoryOnly))
@@ -278,7 +280,7 @@ namespace MapExportIDEIPL
                     imapSerialiser.Process(outputFilenameIMAP);
                     imapSerialiser.Serialise(outputFilenameIMAP);
                     imapSerialiser.WriteManifestData(manifestXmlDoc);
-                    if (hasPreview)
+                    if (hasPreview && !String.IsNullOrEmpty(iplStreamFolder))
                     {
                         // Preview generation runs after the serialiser has processed and written
                         // its data, and it is given only the first scene.
@@ -381,7 +383,7 @@ namespace MapExportIDEIPL
                 {
                     RSG.Base.Windows.ExceptionStackTraceDlg stackTrace =
                         new RSG.Base.Windows.ExceptionStackTraceDlg(ex, AUTHOR, EMAIL);
-                    stackTrace.Show();
+                    stackTrace.ShowDialog();
                 }
                 exitcode = RSG.Pipeline.Core.Constants.Exit_Failure;
             }

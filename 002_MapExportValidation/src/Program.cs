@@ -53,6 +53,7 @@ namespace MapExportValidation
             if (!options.TrailingArguments.Any())
             {
                 // Need at least one map section.
+                LogFactory.ApplicationShutdown();
                 return Constants.Exit_Failure;
             }
 
@@ -127,19 +128,12 @@ namespace MapExportValidation
                 if (!options.NoPopups)
                 {
                     ExceptionStackTraceDlg exceptionStackTraceDialog = new ExceptionStackTraceDlg(ex, AUTHOR, EMAIL);
-                    exceptionStackTraceDialog.Show();
+                    exceptionStackTraceDialog.ShowDialog();
                 }
             }
 
-            // The final code is decided by the log state, not only by the validator results.
-            // Errors override warnings because the error check comes second.
-            if (Log.StaticLog.HasWarnings)
-            {
-                // This resets any failure set earlier to success when warnings exist. A failed
-                // validator that logged only warnings therefore ends up passing, and only the
-                // error check below can fail the run.
-                exitCode = Constants.Exit_Success;
-            }
+            // A failed validator, or any error logged, fails the run; warnings alone do not
+            // change the code.
             if (Log.StaticLog.HasErrors)
             {
                 exitCode = Constants.Exit_Failure;
@@ -170,8 +164,7 @@ namespace MapExportValidation
 
         /// <summary>
         /// Writes a validator's collected errors, warnings and infos to the log, each keyed and
-        /// prefixed by the object name. Logged errors and warnings feed the final exit code in
-        /// Main.
+        /// prefixed by the object name. Logged errors feed the final exit code in Main.
         /// </summary>
         private static void LogValidatorexit_codes(IValidator validator)
         {

@@ -31,6 +31,7 @@ namespace SceneXmlEnumMaker
 
         static bool DynamicOnly = false;
 
+        [STAThread]
         static int Main(string[] args)
         {
             int result = RSG.Pipeline.Core.Constants.Exit_Success;
@@ -50,10 +51,10 @@ namespace SceneXmlEnumMaker
             LogFactory.CreateApplicationConsoleLogTarget();
             bool nopopups = options.ContainsOption(Program.OPTION_NOPOPUP);
 
-            // With no input files, this returns 3 before any file is processed or the log is shut
-            // down.
+            // With no input files, this returns 3 before any file is processed.
             if (!options.TrailingArguments.Any())
             {
+                LogFactory.ApplicationShutdown();
                 return (EXIT_CRITIC);
             }
             if (nopopups)
@@ -117,7 +118,7 @@ namespace SceneXmlEnumMaker
                 if (!nopopups)
                 {
                     ExceptionStackTraceDlg dlg = new ExceptionStackTraceDlg(ex, AUTHOR, EMAIL);
-                    dlg.Show();
+                    dlg.ShowDialog();
                 }
             }
 

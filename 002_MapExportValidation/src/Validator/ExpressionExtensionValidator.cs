@@ -41,7 +41,7 @@ namespace MapExportValidation.Validator
                     if (!hasValidExpressionNames_)
                     {
                         string ErrorString =
-                            "Unable to load time cycle modifier data.  Time cycle objects may be invalid.";
+                            "Unable to load expression dictionary data.  Expression objects may be invalid.";
                         AddWarning(objectDef, ErrorString);
                     }
                 }
@@ -89,9 +89,8 @@ namespace MapExportValidation.Validator
         {
             validExpressionNames_ = new Dictionary<string, List<string>>();
 
-            // Set before parsing so that only an XmlException clears it; any other exception, such
-            // as a missing file or a missing name attribute, propagates to the caller and leaves
-            // the flag true.
+            // Set before parsing; any failure to read the file, such as a missing file, bad XML or
+            // a missing name attribute, clears it below.
             hasValidExpressionNames_ = true;
             try
             {
@@ -113,15 +112,15 @@ namespace MapExportValidation.Validator
                         exprList.Add(exprName);
                     }
 
-                    // Two dict elements whose names differ only in case make Add throw, which is
-                    // not caught here.
+                    // Two dict elements whose names differ only in case make Add throw, which fails
+                    // the load like any other error.
                     validExpressionNames_.Add(dictName, exprList);
                 }
             }
-            catch (XmlException)
+            catch (Exception)
             {
                 // Clearing keeps the table non-null, so loading is never retried after a failed
-                // parse.
+                // load.
                 validExpressionNames_.Clear();
                 hasValidExpressionNames_ = false;
             }

@@ -26,8 +26,9 @@ namespace MapExportValidation.Validator
             String lcIPLGroup = obj.GetAttribute<string>(RSG.SceneXml.AttrNames.OBJ_IPL_GROUP,
                                                          RSG.SceneXml.AttrDefaults.OBJ_IPL_GROUP).ToLower();
 
-            // Objects on the default group are not checked at all.
-            bool lodParentTest = !String.Equals(lcIPLGroup, RSG.SceneXml.AttrDefaults.OBJ_IPL_GROUP, StringComparison.OrdinalIgnoreCase);
+            // Objects on the default group, or on the blank group of legacy data, are not checked
+            // at all.
+            bool lodParentTest = !String.IsNullOrEmpty(lcIPLGroup) && !String.Equals(lcIPLGroup, RSG.SceneXml.AttrDefaults.OBJ_IPL_GROUP, StringComparison.OrdinalIgnoreCase);
 
             if (lodParentTest && obj.HasLODParent())
             {

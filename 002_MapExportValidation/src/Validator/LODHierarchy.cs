@@ -60,10 +60,18 @@ namespace MapExportValidation.Validator
                 }
             }
                         
-            // Everything below applies only to plain objects and container LOD ref objects, though
-            // the errors above may already have set isValid false.
+            // Everything below applies only to plain objects and container LOD ref objects; for
+            // the others, the errors above decide the result.
             if (!obj.IsObject() && !obj.IsContainerLODRefObject())
-                return true;
+                return isValid;
+
+            // A LOD child that the SceneXML does not define is a null entry, which none of the
+            // checks below can look at.
+            if (obj.LOD.Children.Contains(null))
+            {
+                AddError(obj, "Object is supposed to have LOD child which is not defined in SceneXML. Check whether the objects share the container.");
+                return false;
+            }
             
             if (obj.HasLODChildren())
             {

@@ -29,6 +29,9 @@ namespace MapExportValidation.Validator
 
                 foreach (TargetObjectDef lodChildObj in topLevelObj.LOD.Children)
                 {
+                    // A LOD child missing from the SceneXML has no fade distance to compare.
+                    if (null == lodChildObj)
+                        continue;
                     float fadeDistance = SceneOverrideIntegrator.Instance.GetObjectLODDistance(lodChildObj);
 
                     if (fadeDistance < boundSphere.Radius)

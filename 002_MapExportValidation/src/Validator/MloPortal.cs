@@ -29,11 +29,11 @@ namespace MapExportValidation.Validator
                     bool mirrorCanSeeExteriorView = objectDef.GetAttribute(AttrNames.MLOPORTAL_MIRROR_CAN_SEE_EXTERIOR_VIEW, AttrDefaults.MLOPORTAL_MIRROR_CAN_SEE_EXTERIOR_VIEW);
                     bool mirrorPortalTraversable = objectDef.GetAttribute(AttrNames.MLOPORTAL_MIRROR_PORTAL_TRAVERSAL, AttrDefaults.MLOPORTAL_MIRROR_PORTAL_TRAVERSAL);
 
-                    // A mirror that can see the exterior view must also be traversable; this error
-                    // does not change isValid.
+                    // A mirror that can see the exterior view must also be traversable.
                     if (mirrorCanSeeExteriorView && !mirrorPortalTraversable)
                     {
                         AddError(objectDef, String.Format("Object {0} has '{1}' set, but has not got '{2}' set, which has to be.", objectDef.Name, AttrNames.MLOPORTAL_MIRROR_CAN_SEE_EXTERIOR_VIEW, AttrNames.MLOPORTAL_MIRROR_PORTAL_TRAVERSAL));
+                        isValid = false;
                     }
 
                     // The mirror-type rules below run only when neither the mirror flag nor the
@@ -73,6 +73,7 @@ namespace MapExportValidation.Validator
                             foreach (string attr in falseAttributes)
                             {
                                 AddError(objectDef, String.Format("Object {0} has no mirror type set, but has '{1}' set which isn't allowed if no mirror type is set.", objectDef.Name, attr));
+                                isValid = false;
                             }
 
                             continue;
@@ -117,6 +118,7 @@ namespace MapExportValidation.Validator
                         foreach (string attr in falseAttributes)
                         {
                             AddError(objectDef, String.Format("Object {0} has a mirror type set, but has '{1}' set which isn't allowed if a mirror type is set.", objectDef.Name, attr));
+                            isValid = false;
                         }
                     }
                 }
@@ -148,9 +150,9 @@ namespace MapExportValidation.Validator
                     if (!(linkedPortals.Contains(objectToPortal.Guid)))
                     {
                         string warning = String.Format("Object '{0}' is in milo '{1}' but isn't linked to a portal.  You need to either attach it to a portal, remove it from the milo, or mark it as 'Do not export'", objectToPortal.Name, mlo.Name);
-                        // Added as an error despite the warning wording, and isValid is left
-                        // unchanged, so this validator always returns true.
+                        // Added as an error despite the warning wording.
                         AddError(objectToPortal, warning);
+                        isValid = false;
                     }
                 }
             }

@@ -216,7 +216,7 @@ namespace MapExportValidation.Validator
                     if (!(childLODDistance > 0))
                     {
                         SortedSet<float> childLODDistances = new SortedSet<float>();
-                        foreach (TargetObjectDef child in obj.LOD.Children)
+                        foreach (TargetObjectDef child in obj.LOD.Children.Where(c => null != c))
                         {
                             float distance = Util.SceneOverrideIntegrator.Instance.GetObjectLODDistance(child);
                             childLODDistances.Add(distance);

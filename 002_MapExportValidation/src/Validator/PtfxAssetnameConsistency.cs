@@ -156,12 +156,12 @@ namespace MapExportValidation.Validator
         }
         private bool ArePtfxAssetsRelated(IEnumerable<String> assetNames)
         {
-            // Each name is compared only with the first, not with every other name; the list must
-            // not be empty.
-            String first = assetNames.First();
-            for (int n = 1; n < assetNames.Count(); ++n)
+            // The names are related when one of them is related to every other name, whatever
+            // their order; the list must not be empty.
+            String first = assetNames.FirstOrDefault(a => assetNames.All(b => (b == a) || ArePtfxAssetsRelated(a, b))) ?? assetNames.First();
+            for (int n = 0; n < assetNames.Count(); ++n)
             {
-                if (!ArePtfxAssetsRelated(first, assetNames.ElementAt(n)))
+                if ((assetNames.ElementAt(n) != first) && !ArePtfxAssetsRelated(first, assetNames.ElementAt(n)))
                     return false;
             }
             return true;

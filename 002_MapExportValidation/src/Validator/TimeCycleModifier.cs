@@ -114,8 +114,8 @@ namespace MapExportValidation.Validator
 
         private void LoadTimeCycleModsData(IBranch branch)
         {
-            // The flag starts true and is cleared only on XML parse errors; a missing folder or
-            // I/O failure is not caught and will propagate.
+            // The flag starts true and is cleared when any file cannot be read, such as a missing
+            // folder, an I/O failure or an XML parse error.
             this.validTimeCycleNames_ = new SortedSet<string>();
             this.hasValidTimeCycleData_ = true;
             try
@@ -140,9 +140,9 @@ namespace MapExportValidation.Validator
                     }
                 }
             }
-            catch (XmlException)
+            catch (Exception)
             {
-                // A parse failure in any file discards the names already read, so a partial list
+                // A failure in any file discards the names already read, so a partial list
                 // is never used.
                 this.validTimeCycleNames_.Clear();
                 this.hasValidTimeCycleData_ = false;

@@ -25,7 +25,7 @@ namespace RSG.Base.Windows
         #endregion // Constructor(s)
 
         #region Public Methods
-        public void Show()
+        public void ShowDialog()
         {
             Console.Error.WriteLine(this.m_Exception);
             Console.Error.WriteLine("Please contact {0} <{1}>.", this.m_Author, this.m_Email);
