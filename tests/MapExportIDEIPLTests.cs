@@ -7,7 +7,7 @@ using Xunit;
 namespace MapExport.Tests
 {
     /// <summary>
-    /// 001 run as a process on a town container and a prop scene, one test an output option.
+    /// MapExportIDEIPL run as a process on a town container and a prop scene, one test an output option.
     /// </summary>
     public class MapExportIDEIPLTests
     {

@@ -4,7 +4,7 @@ using Xunit;
 namespace MapExport.Tests
 {
     /// <summary>
-    /// 002 run as a process on map sections.
+    /// MapExportValidation run as a process on map sections.
     /// </summary>
     public class MapExportValidationTests
     {

@@ -4,7 +4,7 @@ using Xunit;
 namespace MapExport.Tests
 {
     /// <summary>
-    /// 003 run as a process on scenes of the core and DLC branches.
+    /// SceneXmlEnumMaker run as a process on scenes of the core and DLC branches.
     /// </summary>
     public class SceneXmlEnumMakerTests
     {

@@ -17,7 +17,7 @@ using Xunit;
 namespace MapExport.Tests
 {
     /// <summary>
-    /// Loads a tools root as 002's Program does and runs one validator on a section, returning
+    /// Loads a tools root as MapExportValidation's Program does and runs one validator on a section, returning
     /// its findings as "Level name: message" lines.
     /// </summary>
     internal static class Validation

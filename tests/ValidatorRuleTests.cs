@@ -6,7 +6,7 @@ using Xunit;
 namespace MapExport.Tests
 {
     /// <summary>
-    /// 002's validators called on small scenes, one test a group of related rules.
+    /// MapExportValidation's validators called on small scenes, one test a group of related rules.
     /// </summary>
     public class ValidatorRuleTests
     {

@@ -1,5 +1,5 @@
-// Stand-in for the maker's ITYP and IMAP serialisers of the project namespace that 001 names:
-// XML archetype and entity data computed from the scenes' objects.
+// Stand-in for the maker's ITYP and IMAP serialisers of the project namespace that
+// MapExportIDEIPL names: XML archetype and entity data computed from the scenes' objects.
 using System;
 using System.Collections.Generic;
 using System.IO;
