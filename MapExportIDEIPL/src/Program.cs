@@ -319,26 +319,26 @@ namespace MapExportIDEIPL
                 {
                     CheckFilePermission(outputFilenameIDE);
                     CheckOutputDirectory(outputFilenameIDE);
-                    RSG.SceneXml.MapExport.SceneSerialiserIDE getter =
+                    RSG.SceneXml.MapExport.SceneSerialiserIDE ideSerialiser =
                         new RSG.SceneXml.MapExport.SceneSerialiserIDE(
                             options.Branch, scenes.ToArray());
-                    getter.Write(outputFilenameIDE);
+                    ideSerialiser.Write(outputFilenameIDE);
                 }
 
                 if (true == hasIDEObject)
                 {
-                    SceneXml.MapExport.SceneSerialiserIDEObject getter =
+                    SceneXml.MapExport.SceneSerialiserIDEObject ideObjectSerialiser =
                         new SceneXml.MapExport.SceneSerialiserIDEObject(scenes[0]);
-                    getter.Write(outputFilenameIDEObject);
+                    ideObjectSerialiser.Write(outputFilenameIDEObject);
                 }
 
                 if (true == hasMETA)
                 {
                     CheckFilePermission(outputFilenameMETA);
                     CheckOutputDirectory(outputFilenameMETA);
-                    SceneXml.MapExport.SceneSerialiserMETA getter =
+                    SceneXml.MapExport.SceneSerialiserMETA metaSerialiser =
                         new SceneXml.MapExport.SceneSerialiserMETA(options.Branch, scenes.ToArray());
-                    getter.Write(outputFilenameMETA);
+                    metaSerialiser.Write(outputFilenameMETA);
                 }
 
                 if (true == hasIPL6)
@@ -349,10 +349,10 @@ namespace MapExportIDEIPL
                     // directory check creates the stream folder itself rather than its parent.
                     if (!String.IsNullOrEmpty(iplStreamFolder))
                         CheckOutputDirectory(Path.Combine(iplStreamFolder, "test.ipl"));
-                    SceneXml.MapExport.SceneSerialiserIPL6 getter =
+                    SceneXml.MapExport.SceneSerialiserIPL6 ipl6Serialiser =
                         new SceneXml.MapExport.SceneSerialiserIPL6(
                             options.Branch, scenes.ToArray(), iplStreamFolder, buildRoot, hasSingle);
-                    getter.Write(outputFilenameIPL6);
+                    ipl6Serialiser.Write(outputFilenameIPL6);
                 }
             }
             catch (RSG.SceneXml.MapExport.IDESerialiserFatalError ex)

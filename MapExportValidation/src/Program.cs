@@ -46,7 +46,7 @@ namespace MapExportValidation
             // Get our build option; as this is what we use to filter 
             // validators.
             int exitCode = Constants.Exit_Success;
-            String output = (options[OPTION_BUILD] as String);
+            String buildRoot = (options[OPTION_BUILD] as String);
 
             // With no map sections there is nothing to check, so the run fails at once. This
             // happens before any branch or content tree is loaded.
@@ -91,7 +91,7 @@ namespace MapExportValidation
                     ValidatorOptions vOptions = new ValidatorOptions();
                     // Every validator gets the same "build" value, which may be null when the
                     // option was not given.
-                    vOptions["build"] = output;
+                    vOptions["build"] = buildRoot;
 
                     // Do our real validation work.
                     Log.StaticLog.Message("Starting validation:");
@@ -166,7 +166,7 @@ namespace MapExportValidation
         /// Writes a validator's collected errors, warnings and infos to the log, each keyed and
         /// prefixed by the object name. Logged errors feed the final exit code in Main.
         /// </summary>
-        private static void LogValidatorexit_codes(IValidator validator)
+        private static void LogValidatorMessages(IValidator validator)
         {
             Dictionary<TargetObjectDef, List<String>>.Enumerator eit;
 
@@ -209,7 +209,7 @@ namespace MapExportValidation
                 }
             }
             foreach (IInterSceneValidator validator in validators)
-                LogValidatorexit_codes(validator);
+                LogValidatorMessages(validator);
             return (bResult);
         }
         private static bool ValidateScene(IBranch branch, ContentTreeHelper treeHelper, Scene scene, ValidatorOptions options)
@@ -229,7 +229,7 @@ namespace MapExportValidation
                 }
             }
             foreach (ISceneValidator validator in validators)
-                LogValidatorexit_codes(validator);
+                LogValidatorMessages(validator);
             return (bResult);
         }
         /// <summary>
@@ -264,7 +264,7 @@ namespace MapExportValidation
                 }
             }
             foreach (IObjectDefValidator validator in validators)
-                LogValidatorexit_codes(validator);
+                LogValidatorMessages(validator);
             return (bResult);
         }
         #endregion

@@ -46,10 +46,10 @@ namespace MapExportValidation.Validator
                 // through the shared inter-container LOD manager.
                 if (lodParent.IsContainerLODRefObject())
                 {
-                    TargetObjectDef sourceSloD2 = InterContainerLODManager.Instance.GetSourceSLOD2ObjectDef(lodParent);
-                    if (null != sourceSloD2)
+                    TargetObjectDef sourceSLOD2 = InterContainerLODManager.Instance.GetSourceSLOD2ObjectDef(lodParent);
+                    if (null != sourceSLOD2)
                     {
-                        String lcSourceIPLGroup = sourceSloD2.GetAttribute<string>(RSG.SceneXml.AttrNames.OBJ_IPL_GROUP,
+                        String lcSourceIPLGroup = sourceSLOD2.GetAttribute<string>(RSG.SceneXml.AttrNames.OBJ_IPL_GROUP,
                                                                         RSG.SceneXml.AttrDefaults.OBJ_IPL_GROUP).ToLower();
 
 

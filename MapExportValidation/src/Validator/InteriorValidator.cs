@@ -75,18 +75,18 @@ namespace MapExportValidation.Validator
 
         private bool ValidateInteriorStreamingExtents(TargetObjectDef objectDef)
         {
-            BoundingBox3f interectorEntityExtents = GetInteriorEntityExtents(objectDef);
+            BoundingBox3f interiorEntityExtents = GetInteriorEntityExtents(objectDef);
             // Missing extents only warn and pass, so interiors without bounding data are never
             // rejected here.
-            if (interectorEntityExtents.IsEmpty)
+            if (interiorEntityExtents.IsEmpty)
             {
                 string warning = String.Format("Unable to determine entity extents of '{0}'", objectDef.Name);
                 AddWarning(objectDef, warning);
                 return true;
             }
 
-            BoundingBox3f interectorStreamingExtents = GetInteriorStreamingExtents(objectDef);
-            if (interectorStreamingExtents.IsEmpty)
+            BoundingBox3f interiorStreamingExtents = GetInteriorStreamingExtents(objectDef);
+            if (interiorStreamingExtents.IsEmpty)
             {
                 string warning = String.Format("Unable to determine streaming extents of '{0}'", objectDef.Name);
                 AddWarning(objectDef, warning);
@@ -95,10 +95,10 @@ namespace MapExportValidation.Validator
 
             // Both corners of the entity box must lie inside the streaming box; an AABB containing
             // both corners contains the whole box.
-            if (!interectorStreamingExtents.Contains(interectorEntityExtents.Min) || !interectorStreamingExtents.Contains(interectorEntityExtents.Max))
+            if (!interiorStreamingExtents.Contains(interiorEntityExtents.Min) || !interiorStreamingExtents.Contains(interiorEntityExtents.Max))
             {
                 string error = String.Format("The streaming extents for '{0}' don't encompass the physical extents.  You need to increase the LOD distance or use an RS Streaming Extents Override.  Entity exents [{1}, {2} ,{3} ], [{4}, {5}, {6}].  Streaming exents [{7}, {8} ,{9} ], [{10}, {11}, {12}].  See {13} for more information.",
-                    objectDef.Name, interectorEntityExtents.Min.X.ToString("0.000"), interectorEntityExtents.Min.Y.ToString("0.000"), interectorEntityExtents.Min.Z.ToString("0.000"), interectorEntityExtents.Max.X.ToString("0.000"), interectorEntityExtents.Max.Y.ToString("0.000"), interectorEntityExtents.Max.Z.ToString("0.000"), interectorStreamingExtents.Min.X.ToString("0.000"), interectorStreamingExtents.Min.Y.ToString("0.000"), interectorStreamingExtents.Min.Z.ToString("0.000"), interectorStreamingExtents.Max.X.ToString("0.000"), interectorStreamingExtents.Max.Y.ToString("0.000"), interectorStreamingExtents.Max.Z.ToString("0.000"), interiorStreamingExtentsUrl_);
+                    objectDef.Name, interiorEntityExtents.Min.X.ToString("0.000"), interiorEntityExtents.Min.Y.ToString("0.000"), interiorEntityExtents.Min.Z.ToString("0.000"), interiorEntityExtents.Max.X.ToString("0.000"), interiorEntityExtents.Max.Y.ToString("0.000"), interiorEntityExtents.Max.Z.ToString("0.000"), interiorStreamingExtents.Min.X.ToString("0.000"), interiorStreamingExtents.Min.Y.ToString("0.000"), interiorStreamingExtents.Min.Z.ToString("0.000"), interiorStreamingExtents.Max.X.ToString("0.000"), interiorStreamingExtents.Max.Y.ToString("0.000"), interiorStreamingExtents.Max.Z.ToString("0.000"), interiorStreamingExtentsUrl_);
                 AddError(objectDef, error);
                 return false;
             }

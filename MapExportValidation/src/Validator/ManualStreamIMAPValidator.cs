@@ -33,10 +33,10 @@ namespace MapExportValidation.Validator
 
             // Keys are lower-cased IPL group names, so groups differing only in letter case are
             // merged.
-            Dictionary<String, List<TargetObjectDef>> ipGroupObjs = new Dictionary<string, List<TargetObjectDef>>();
-            GetIMAPGroupObjectsRecursive(scene.Objects, ipGroupObjs);
+            Dictionary<String, List<TargetObjectDef>> iplGroupObjs = new Dictionary<string, List<TargetObjectDef>>();
+            GetIMAPGroupObjectsRecursive(scene.Objects, iplGroupObjs);
 
-            foreach (KeyValuePair<String, List<TargetObjectDef>> imapGroupObjs in ipGroupObjs)
+            foreach (KeyValuePair<String, List<TargetObjectDef>> imapGroupObjs in iplGroupObjs)
             {
                 IEnumerable<TargetObjectDef> mlos = imapGroupObjs.Value.Where(objectDef => objectDef.IsMiloTri());
                 IEnumerable<TargetObjectDef> hdDrawables = imapGroupObjs.Value.Where(objectDef => (objectDef.IsObject() && objectDef.LODLevel == ObjectDef.LodLevel.HD));

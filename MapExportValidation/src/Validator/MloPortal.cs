@@ -101,9 +101,9 @@ namespace MapExportValidation.Validator
                             falseAttributes.Add(AttrNames.MLOPORTAL_ONE_WAY);
                         }
 
-                        bool mloLinknone = objectDef.GetAttribute(AttrNames.MLOPORTAL_MLO_LINK, AttrDefaults.MLOPORTAL_MLO_LINK);
+                        bool mloLink = objectDef.GetAttribute(AttrNames.MLOPORTAL_MLO_LINK, AttrDefaults.MLOPORTAL_MLO_LINK);
 
-                        if (mloLinknone)
+                        if (mloLink)
                         {
                             falseAttributes.Add(AttrNames.MLOPORTAL_MLO_LINK);
                         }

@@ -50,9 +50,9 @@ namespace MapExportValidation.Validator
                         objlist.Add(obj);
                         objectLookup.Add(txdString, objlist);
 
-                        List<ObjectDef.LodLevel> l = new List<ObjectDef.LodLevel>();
-                        l.Add(obj.LODLevel);
-                        txdToLodLevelLookup.Add(txdString, l);
+                        List<ObjectDef.LodLevel> lodLevels = new List<ObjectDef.LodLevel>();
+                        lodLevels.Add(obj.LODLevel);
+                        txdToLodLevelLookup.Add(txdString, lodLevels);
                     }
                 }
             }
