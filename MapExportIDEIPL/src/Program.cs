@@ -163,7 +163,7 @@ namespace MapExportIDEIPL
                     RSG.Base.Profiling.ITask sceneCollectionTask = profiler.StartTask("Loading generic scene data");
                     collection = new RSG.SceneXml.SceneCollection(
                             options.Branch, tree,
-                            (RSG.SceneXml.SceneCollectionLoadOption)(-1));
+                            RSG.SceneXml.SceneCollectionLoadOption.All);
                     profiler.StopTask(sceneCollectionTask);
                 }
 

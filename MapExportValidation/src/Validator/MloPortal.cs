@@ -135,7 +135,7 @@ namespace MapExportValidation.Validator
                 {
                     // Attached objects are stored by Guid; entries that are not Guids, and empty
                     // Guids, are ignored.
-                    object[] portalObjs = portal.GetParameter<object[]>(ParamNames.MLOPORTAL_ATTACHED_OBJECTS, (object[])ParamDefaults.MLOPORTAL_ATTACHED_OBJECTS);
+                    object[] portalObjs = portal.GetParameter<object[]>(ParamNames.MLOPORTAL_ATTACHED_OBJECTS, ParamDefaults.MLOPORTAL_ATTACHED_OBJECTS);
 
                     foreach (Guid guid in portalObjs.OfType<Guid>().Where(guid => !(guid.Equals(Guid.Empty))))
                     {

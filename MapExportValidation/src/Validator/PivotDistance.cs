@@ -42,7 +42,7 @@ namespace MapExportValidation.Validator
                     if (width > length)
                         length = width;
 
-                    double halfLength = ((double)length) / 2.0;
+                    double halfLength = length / 2.0;
                     // For example, a longest side of 20 gives a half-length of 10 and an allowed
                     // offset of 2.
                     double threshhold = halfLength * THRESHOLD;
